@@ -25,8 +25,8 @@ namespace JaltaRex
         /// Both paths come from config. processDir sits inside targetDir, and GetAllFiles lists
         /// only top-level files, so archived files are not read again.
         /// </summary>
-        public string targetDir = ConfigurationSettings.AppSettings["CSLoader_Files"] + "\\" + ConfigurationSettings.AppSettings["JobName"];
-        public string processDir = ConfigurationSettings.AppSettings["CSLoader_Files"] + "\\" + ConfigurationSettings.AppSettings["JobName"] + "\\Processed";
+        public string targetDir = Path.Combine(ConfigurationSettings.AppSettings["CSLoader_Files"], ConfigurationSettings.AppSettings["JobName"]);
+        public string processDir = Path.Combine(ConfigurationSettings.AppSettings["CSLoader_Files"], ConfigurationSettings.AppSettings["JobName"], "Processed");
         public string logDir = ConfigurationSettings.AppSettings["ErrorLog"];
         public string filedate;
         public string iTotreports = "";
@@ -78,7 +78,7 @@ namespace JaltaRex
                 {
                     foreach (string file in files)
                     {
-                        string targetFile = targetDir + "\\" + file;
+                        string targetFile = Path.Combine(targetDir, file);
                         string returnMsg = "";
                         string[] allowedExtensions = new string[] { "csv", "xls" };
                         FileInfo f = new FileInfo(targetFile);
@@ -297,7 +297,7 @@ namespace JaltaRex
 
                 string respMsg = TermId + ", " + emailId;
                 ExceptionUtility.LogException(1, "Get_Merchant_Email", "EJGenSettle", "Response", respMsg);
-                targetFile = targetDir + "\\" + filename;
+                targetFile = Path.Combine(targetDir, filename);
 
                 if (File.Exists(targetFile))
                 {
@@ -309,12 +309,12 @@ namespace JaltaRex
                         mail_resp = "Successful";
                         // The archive folder is named for the run day (yyMMdd), not for filedate.
                         string myDate = DateTime.Now.ToString("yyMMdd");
-                        processDir_Today = processDir + "\\" + myDate;
+                        processDir_Today = Path.Combine(processDir, myDate);
                         if (!Directory.Exists(processDir_Today))
                         {
                             Directory.CreateDirectory(processDir_Today);
                         }
-                        processFile = processDir_Today + "\\" + filename;
+                        processFile = Path.Combine(processDir_Today, filename);
                         // If a file with that name is already archived, the move is skipped and
                         // the source stays in targetDir, so it is picked up again next run.
                         if (!File.Exists(processFile))
@@ -344,7 +344,7 @@ namespace JaltaRex
             }
             else
             {
-                path = TermId + " merchant isn't available";
+                path = terminalId + " merchant isn't available";
                 ExceptionUtility.LogException(9, "Get_Merchant_Email", "EJGenSettle", "Error", path);
             }
             ExceptionUtility.LogException(0, "Get_Merchant_Email", "EJGenSettle", "End", terminalId);
@@ -458,6 +458,7 @@ namespace JaltaRex
 
 
                 MailMessage mail = new MailMessage(Email_User_id, ToEmail, Email_Subject, body);
+                mail.IsBodyHtml = true;
 
 
                 ExceptionUtility.LogException(0, ToEmail, "EJGenSettle", "Sending Mail", "Subject : " + Email_Subject);
