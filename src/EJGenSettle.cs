@@ -209,10 +209,11 @@ namespace JaltaRex
         private bool Merchant_Settl_Result(string filedate, ref string error)
         {
             parameters = "";
+            OracleConnection cn = null;
             try
             {
                 string mConStr = dbConnection();
-                OracleConnection cn = new OracleConnection(mConStr);
+                cn = new OracleConnection(mConStr);
                 cn.Open();
                 OracleCommand cmd = new OracleCommand();
                 cmd.Connection = cn;
@@ -245,6 +246,8 @@ namespace JaltaRex
             }
             catch (Exception ex)
             {
+                if (cn != null)
+                    cn.Close();
                 ExceptionUtility.LogException(ex, "Merchant_Settl_Result", "EJGenSettle", "Response", error);
                 return false;
             }
@@ -265,7 +268,6 @@ namespace JaltaRex
             string emailId = "";
             string targetFile, processFile, processDir_Today;
             string path = "";
-            string ToEmail = "settlement.reports@mail.example";
 
             DataTable emaildt = new DataTable();
             string mConStr = dbConnection(); ;
@@ -301,7 +303,7 @@ namespace JaltaRex
 
                 if (File.Exists(targetFile))
                 {
-                    mail_resp = Send_Email(TermId, ToEmail, targetFile);
+                    mail_resp = Send_Email(TermId, emailId, targetFile);
                     // Must match the exact success text returned by Send_Email; any other value
                     // counts as failure and the file is not archived.
                     if (mail_resp == "Email Sent Successfully")
@@ -331,7 +333,7 @@ namespace JaltaRex
 
                     // Runs whether or not the mail went out; mail_resp is either "Successful" or
                     // Send_Email's failure text. path receives p_res_msg.
-                    bool settl = GEN_MERCHANT_SETTL_STATUS(productId, ClientNo, TermId, ToEmail, filename, RetailerId, mail_resp, ref path);
+                    bool settl = GEN_MERCHANT_SETTL_STATUS(productId, ClientNo, TermId, emailId, filename, RetailerId, mail_resp, ref path);
                     if (settl)
                     {
                         ExceptionUtility.LogException(1, "GEN_MERCHANT_SETTL_STATUS", "EJGenSettle", "Response", path);
@@ -516,10 +518,11 @@ namespace JaltaRex
         private bool GEN_MERCHANT_SETTL_STATUS(string productId, string ClientNo, string terminalId, string emailId, string filename, string RetailerId, string response, ref string error)
         {
             parameters = "";
+            OracleConnection cn = null;
             try
             {
                 string mConStr = dbConnection();
-                OracleConnection cn = new OracleConnection(mConStr);
+                cn = new OracleConnection(mConStr);
                 cn.Open();
                 OracleCommand cmd = new OracleCommand();
                 cmd.Connection = cn;
@@ -565,6 +568,8 @@ namespace JaltaRex
             }
             catch (Exception ex)
             {
+                if (cn != null)
+                    cn.Close();
                 ExceptionUtility.LogException(ex, "GEN_MERCHANT_SETTL_STATUS", "EJGenSettle", "Response", error);
                 return false;
             }

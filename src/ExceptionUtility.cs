@@ -54,10 +54,9 @@ namespace JaltaRex
                 }
                 else
                 {
-                    // The first line of a new day's file omits the procedure column, the banner
-                    // and the separator rewrite.
+                    // The first line of a new day's file omits the banner and the separator rewrite.
                     StreamWriter sw = File.CreateText(errorDir);
-                    sw.WriteLine(DateTime.Now.ToLongTimeString() + ", " + functionID + ", " + function + ", "
+                    sw.WriteLine(DateTime.Now.ToLongTimeString() + ", " + functionID + ", " + function + ", " + procedure + ", "
                     + parameters + ", " + status);
                     sw.Dispose();
                     sw.Close();
@@ -128,6 +127,8 @@ namespace JaltaRex
                 else
                 {
                     StreamWriter sw = File.CreateText(errorDir);
+                    sw.WriteLine("------- Start Exception ------- " + DateTime.Now.ToString());
+                    sw.WriteLine(DateTime.Now.ToLongTimeString() + ", " + functionID + ", " + function + ", " + parameters);
                     if (exc.InnerException != null)
                     {
                         sw.Write("Inner Exception Type- ");

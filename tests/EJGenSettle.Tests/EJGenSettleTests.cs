@@ -66,6 +66,7 @@ namespace JaltaRex
                 string message = Assert.Single(smtp.Messages);
                 Assert.Contains("filename=" + file, message);
                 Assert.Contains("text/html", message);
+                Assert.Contains("To: merchant1001@mail.example", message);
             }
             Assert.False(InDrop(file));
             Assert.True(File.Exists(Path.Combine(job.processDir, DateTime.Now.ToString("yyMMdd"), file)));
@@ -127,13 +128,19 @@ namespace JaltaRex
             ExceptionUtility.LogException(new Exception("outer", new InvalidOperationException("inner cause")), "", "EJGenSettle", "Sending Mail", "");
             string[] lines = File.ReadAllLines(logFile);
 
-            Assert.EndsWith(", EJGenSettle, Read Files, first, 0", lines[0]);
+            Assert.EndsWith(", EJGenSettle, Read Files, FirstProc, first, 0", lines[0]);
             Assert.StartsWith("---------------------------------Start----", lines[1]);
             Assert.EndsWith(", EJGenSettle, Start, Merchant_Settl_Result, T1: a, 0", lines[2]);
             Assert.EndsWith(", EJGenSettle, End, Merchant_Settl_Result, T1 - ok, 9", lines[3]);
             Assert.StartsWith("----------------------------------End----", lines[4]);
             Assert.Contains("Inner Exception Type- System.InvalidOperationException", lines);
             Assert.Contains("Inner Exception- inner cause", lines);
+
+            File.Delete(logFile);
+            ExceptionUtility.LogException(new Exception("first"), "", "EJGenSettle", "Sending Mail", "T1");
+            lines = File.ReadAllLines(logFile);
+            Assert.StartsWith("------- Start Exception -------", lines[0]);
+            Assert.EndsWith(", EJGenSettle, Sending Mail, T1", lines[1]);
         }
     }
 }
