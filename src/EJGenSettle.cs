@@ -8,7 +8,6 @@ using System.Data.OracleClient;
 using System.Data;
 using System.Runtime.InteropServices;
 using System.Net.Mail;
-using JaltaRex;
 
 namespace JaltaRex
 {
@@ -125,7 +124,7 @@ namespace JaltaRex
                             {
                                 // Takes the second-to-last '_' segment. A name without '_' throws
                                 // here, and the outer catch then ends the run.
-                                terminalId = file.Split('_').Reverse().ElementAt(1).ToString();
+                                terminalId = file.Split('_').Reverse().ElementAt(1);
                                 msettl_resp = returnMsg;
                                 string respmsg = terminalId + " : " + returnMsg;
                                 ExceptionUtility.LogException(9, "Merchant_Settl_Result", "EJGenSettle", "Response", respmsg);
@@ -270,7 +269,7 @@ namespace JaltaRex
             string path = "";
 
             DataTable emaildt = new DataTable();
-            string mConStr = dbConnection(); ;
+            string mConStr = dbConnection();
             OracleConnection con = new OracleConnection(mConStr);
             ExceptionUtility.LogException(0, "Get_Merchant_Email", "EJGenSettle", "Start", terminalId);
             OracleCommand Cmds2 = new OracleCommand();

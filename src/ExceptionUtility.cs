@@ -122,7 +122,7 @@ namespace JaltaRex
                         sw.WriteLine("------ End Exception ------ " + DateTime.Now.ToString());
                         sw.Dispose();
                         sw.Close();
-                    };
+                    }
                 }
                 else
                 {
