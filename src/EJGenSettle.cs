@@ -69,8 +69,8 @@ namespace JaltaRex
                     Directory.CreateDirectory(logDir);
                 }
 
-                getfiles objggetfiles = new getfiles();
-                files = objggetfiles.GetAllFiles(targetDir);
+                getfiles objgetfiles = new getfiles();
+                files = objgetfiles.GetAllFiles(targetDir);
                 // GetAllFiles returns an empty list, not null, when listing fails, so this branch
                 // also covers an unreadable folder.
                 if (files.Count != 0)
@@ -184,10 +184,10 @@ namespace JaltaRex
         private static string decryptConnectionString(String strEncryptedString)
         {
             string strDecrResult = DecryptLibrary.DecryptLibrary.DecryptData(strEncryptedString);
-            StringBuilder strString = new StringBuilder();
-            rijndael_decrypt(strDecrResult, strString);
+            StringBuilder strRijndaelResult = new StringBuilder();
+            rijndael_decrypt(strDecrResult, strRijndaelResult);
 
-            return strString.ToString();
+            return strRijndaelResult.ToString();
         }
 
         public static bool OracleError(string strError)
@@ -266,24 +266,24 @@ namespace JaltaRex
             string ClientNo = "";
             string emailId = "";
             string targetFile, processFile, processDir_Today;
-            string path = "";
+            string statusMsg = "";
 
             DataTable emaildt = new DataTable();
             string mConStr = dbConnection();
             OracleConnection con = new OracleConnection(mConStr);
             ExceptionUtility.LogException(0, "Get_Merchant_Email", "EJGenSettle", "Start", terminalId);
-            OracleCommand Cmds2 = new OracleCommand();
+            OracleCommand cmd = new OracleCommand();
 
             // Product_Id maps product_type '005' to 2, '004' to 3 and anything else to 2. Only
             // terminals with status '001', merchants at client_level '003' and a non-null email
             // qualify.
-            Cmds2.CommandText = " select decode(merch.product_type,'005',2,'004',3,2) Product_Id, merch.retailer_id as Retailer_Id, merch.client_number as Client_No, dvl.term_id as Term_Id, ma.email_address as Email_Address from merchant_address ma,device_link_tbl dvl,Merchant_tbl merch where ma.client_no=dvl.client_number and ma.client_no = merch.client_number and merch.client_level ='003'" +
+            cmd.CommandText = " select decode(merch.product_type,'005',2,'004',3,2) Product_Id, merch.retailer_id as Retailer_Id, merch.client_number as Client_No, dvl.term_id as Term_Id, ma.email_address as Email_Address from merchant_address ma,device_link_tbl dvl,Merchant_tbl merch where ma.client_no=dvl.client_number and ma.client_no = merch.client_number and merch.client_level ='003'" +
             " and merch.client_number = dvl.client_number and dvl.term_id=:term_id and dvl.status='001' and ma.email_address is not null";
-            Cmds2.Parameters.Add("term_id", OracleType.VarChar).Value = terminalId;
+            cmd.Parameters.Add("term_id", OracleType.VarChar).Value = terminalId;
 
 
-            Cmds2.Connection = con;
-            OracleDataAdapter OraDa = new OracleDataAdapter(Cmds2);
+            cmd.Connection = con;
+            OracleDataAdapter OraDa = new OracleDataAdapter(cmd);
             // Fill opens and closes the connection itself, so con is not opened here.
             OraDa.Fill(emaildt);
 
@@ -331,22 +331,22 @@ namespace JaltaRex
                     }
 
                     // Runs whether or not the mail went out; mail_resp is either "Successful" or
-                    // Send_Email's failure text. path receives p_res_msg.
-                    bool settl = GEN_MERCHANT_SETTL_STATUS(productId, ClientNo, TermId, emailId, filename, RetailerId, mail_resp, ref path);
+                    // Send_Email's failure text. statusMsg receives p_res_msg.
+                    bool settl = GEN_MERCHANT_SETTL_STATUS(productId, ClientNo, TermId, emailId, filename, RetailerId, mail_resp, ref statusMsg);
                     if (settl)
                     {
-                        ExceptionUtility.LogException(1, "GEN_MERCHANT_SETTL_STATUS", "EJGenSettle", "Response", path);
+                        ExceptionUtility.LogException(1, "GEN_MERCHANT_SETTL_STATUS", "EJGenSettle", "Response", statusMsg);
                     }
                     else
                     {
-                        ExceptionUtility.LogException(0, "GEN_MERCHANT_SETTL_STATUS", "EJGenSettle", "Response", path);
+                        ExceptionUtility.LogException(0, "GEN_MERCHANT_SETTL_STATUS", "EJGenSettle", "Response", statusMsg);
                     }
                 }
             }
             else
             {
-                path = terminalId + " merchant isn't available";
-                ExceptionUtility.LogException(9, "Get_Merchant_Email", "EJGenSettle", "Error", path);
+                statusMsg = terminalId + " merchant isn't available";
+                ExceptionUtility.LogException(9, "Get_Merchant_Email", "EJGenSettle", "Error", statusMsg);
             }
             ExceptionUtility.LogException(0, "Get_Merchant_Email", "EJGenSettle", "End", terminalId);
         }
